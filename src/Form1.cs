@@ -141,6 +141,7 @@ namespace lt_launcher
                 while(!f.EndOfStream){
                     _fileListContents.Add(f.ReadLine());
                 }
+                f.Close();
             } catch{
                 FatalError();
             }
@@ -240,6 +241,7 @@ namespace lt_launcher
                 StreamReader f = new StreamReader(l);
 
                 s = f.ReadToEnd();
+                f.Close();
 
             }catch{
                 FatalError();
