@@ -440,11 +440,13 @@ namespace lt_launcher
 
             CreateDirectories(_neededFiles[_currentFile]);
 
+            _currentFile++;
+
             try
 
             {
 
-                _wc.DownloadFileAsync(fileUri, Path.Combine(_appTempPath, _neededFiles[_currentFile]));
+                _wc.DownloadFileAsync(fileUri, Path.Combine(_appTempPath, _neededFiles[_currentFile - 1]));
 
             }
 
@@ -455,8 +457,6 @@ namespace lt_launcher
                 FatalError();
 
             }
-
-            _currentFile++;
 
             _bw.ReportProgress(0);
 
