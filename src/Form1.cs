@@ -329,6 +329,14 @@ namespace lt_launcher
 
         {
 
+            if (e.Error != null)
+
+            {
+
+                FatalError();
+
+            }
+
             Process.Start(Path.Combine(_appBinPath, "LoLTool.exe"));
 
             this.Close();

@@ -85,6 +85,23 @@ public class JobTests : IDisposable
         Assert.False(File.Exists(Path.Combine(LocalBin, "missing.txt")));
     }
 
+    [Fact]
+    public void FailedInstallEndsWithErrorAndDoesNotLaunch()
+    {
+        Directory.CreateDirectory(Path.Combine(Site, "bin"));
+        File.WriteAllText(Path.Combine(Site, "bin", "readme.txt"), "read me");
+        WriteSite(LauncherVersion(), ["readme.txt md5" + Md5(Path.Combine(Site, "bin", "readme.txt"))]);
+        Directory.CreateDirectory(Path.Combine(LocalBin, "readme.txt"));
+        foreach (var file in Directory.GetFiles(Path.Combine(Top, "stubs/LoLTool/bin/Debug/net48")))
+            File.Copy(file, Path.Combine(LocalBin, Path.GetFileName(file)));
+
+        var (exit, requests) = Run(serve: true, answer: "Can't Connect to tool-updates.example!");
+
+        Assert.Equal(255, exit);
+        Assert.Contains("GET /bin/readme.txt 200", requests);
+        Assert.False(File.Exists(Path.Combine(LocalBin, "launched.txt")));
+    }
+
     (int exit, List<string> requests) Run(bool serve, string? answer)
     {
         Assert.False(string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")), "no DISPLAY: run under xvfb-run -a");
