@@ -136,8 +136,7 @@ namespace lt_launcher
 
             _stage = UpdateStage.GettingList;
             try {
-                Stream l = _wc.OpenRead("http://www.tool-updates.example/data/file_list.txt");
-                StreamReader f = new StreamReader(l);
+                StreamReader f = new StreamReader(_wc.OpenRead("http://www.tool-updates.example/data/file_list.txt"));
                 while(!f.EndOfStream){
                     _fileListContents.Add(f.ReadLine());
                 }
@@ -208,7 +207,7 @@ namespace lt_launcher
 
                     topLabel.Text = "Downloading File " + _currentFile + " of " + _neededFiles.Count;
 
-                    topProgress.Value = (int)((float)_currentFile / (float)_neededFiles.Count * (float)100);
+                    topProgress.Value = (int)((float)_currentFile / _neededFiles.Count * 100);
 
                     bottomLabel.Text = _neededFiles[_currentFile - 1];
 
@@ -237,8 +236,7 @@ namespace lt_launcher
             String s = null;
             try
             {
-                Stream l = _wc.OpenRead("http://www.tool-updates.example/data/launcher-version.txt");
-                StreamReader f = new StreamReader(l);
+                StreamReader f = new StreamReader(_wc.OpenRead("http://www.tool-updates.example/data/launcher-version.txt"));
 
                 s = f.ReadToEnd();
                 f.Close();
