@@ -64,7 +64,7 @@ namespace lt_launcher
 
         long _fileBytesComplete = 0;
 
-        long _fileBytesToGo = 0;
+        long _fileBytesTotal = 0;
 
 
 
@@ -213,7 +213,7 @@ namespace lt_launcher
 
                     bottomProgress.Value = _fileProgress;
 
-                    bytesLabel.Text = (_fileBytesComplete / 1024) + "KB / " + (_fileBytesToGo / 1024) + "KB";
+                    bytesLabel.Text = (_fileBytesComplete / 1024) + "KB / " + (_fileBytesTotal / 1024) + "KB";
 
                     break;
 
@@ -507,7 +507,7 @@ namespace lt_launcher
 
             _fileBytesComplete = e.BytesReceived;
 
-            _fileBytesToGo = e.TotalBytesToReceive;
+            _fileBytesTotal = e.TotalBytesToReceive;
 
             _bw.ReportProgress(0);
 
