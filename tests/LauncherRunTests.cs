@@ -10,7 +10,7 @@ using Xunit;
 
 namespace LauncherTests;
 
-public class JobTests : IDisposable
+public class LauncherRunTests : IDisposable
 {
     static readonly string Top = FindTop(AppContext.BaseDirectory);
     readonly string _work = Directory.CreateTempSubdirectory("lt-launcher-test").FullName;
