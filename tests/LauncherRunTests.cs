@@ -26,8 +26,7 @@ public class LauncherRunTests : IDisposable
     {
         var bin = Path.Combine(Site, "bin");
         Directory.CreateDirectory(Path.Combine(bin, "sub"));
-        foreach (var file in Directory.GetFiles(Path.Combine(Top, "stubs/LoLTool/bin/Debug/net48")))
-            File.Copy(file, Path.Combine(bin, Path.GetFileName(file)));
+        CopyToolStandIn(bin);
         File.WriteAllText(Path.Combine(bin, "unchanged.txt"), "same bytes");
         File.WriteAllText(Path.Combine(bin, "changed.txt"), "new bytes");
         File.WriteAllText(Path.Combine(bin, "sub/added.txt"), "added");
@@ -92,8 +91,7 @@ public class LauncherRunTests : IDisposable
         File.WriteAllText(Path.Combine(Site, "bin", "readme.txt"), "read me");
         WriteSite(LauncherVersion(), ["readme.txt md5" + Md5(Path.Combine(Site, "bin", "readme.txt"))]);
         Directory.CreateDirectory(Path.Combine(LocalBin, "readme.txt"));
-        foreach (var file in Directory.GetFiles(Path.Combine(Top, "stubs/LoLTool/bin/Debug/net48")))
-            File.Copy(file, Path.Combine(LocalBin, Path.GetFileName(file)));
+        CopyToolStandIn(LocalBin);
 
         var (exit, requests) = Run(serve: true, answer: "Can't Connect to tool-updates.example!");
 
@@ -151,6 +149,12 @@ public class LauncherRunTests : IDisposable
         Directory.CreateDirectory(Path.Combine(Site, "data"));
         File.WriteAllText(Path.Combine(Site, "data", "launcher-version.txt"), version);
         File.WriteAllLines(Path.Combine(Site, "data", "file_list.txt"), fileList);
+    }
+
+    static void CopyToolStandIn(string folder)
+    {
+        foreach (var file in Directory.GetFiles(Path.Combine(Top, "stubs/LoLTool/bin/Debug/net48")))
+            File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
     }
 
     static Process Start(string program, string[] args, Dictionary<string, string>? env, List<string>? output)
